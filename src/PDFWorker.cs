@@ -141,10 +141,18 @@ namespace SelnoVex {
                 }
                 // Files are merged in the order they were added to the source list.
                 MergeFiles(destinationfile, outputFiles);
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            finally
+            {
+                // The temp files are deleted whether the merge succeeded or failed.
                 foreach (string outputFile in outputFiles)
                 {
-                    // A temp file that cannot be deleted is left behind rather than failing a
-                    // merge that already succeeded.
+                    // A temp file that cannot be deleted is left behind rather than failing the
+                    // merge or hiding the error that stopped it.
                     try
                     {
                         File.Delete(outputFile);
@@ -153,10 +161,6 @@ namespace SelnoVex {
                     {
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                throw ex;
             }
         }
 
