@@ -167,6 +167,7 @@ namespace SelnoVex {
         public string SetFieldValuesAndName(string inputFile)
         {
             string result = null;
+            FileStream outputStream = null;
             try
             {
                 PdfReader pdfReader;
@@ -180,8 +181,9 @@ namespace SelnoVex {
                 // owns it and must delete it, as SetFieldValuesAndMergeFiles does after merging.
                 string outputFile = System.IO.Path.Combine(GetSystemTempPath(), Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ".pdf");
                 // The stamper owns this FileStream and closes it on Close(); if an exception is
-                // thrown before Close, both the stream and the temp file are left behind.
-                pdfStamper = new PdfStamper(pdfReader, new FileStream(outputFile, FileMode.Create));
+                // thrown before Close, the catch below closes the stream and deletes the temp file.
+                outputStream = new FileStream(outputFile, FileMode.Create);
+                pdfStamper = new PdfStamper(pdfReader, outputStream);
                 var fieldsCollection = pdfStamper.AcroFields;
                 foreach (var fieldToChangeVal in fieldsToChangeVals)
                 {
@@ -210,6 +212,12 @@ namespace SelnoVex {
             }
             catch (Exception ex)
             {
+                // The reader has read the whole input and holds no file open.
+                if (outputStream != null)
+                {
+                    outputStream.Close();
+                    File.Delete(outputStream.Name);
+                }
                 throw ex;
             }
             return result;
