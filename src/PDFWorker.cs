@@ -179,7 +179,7 @@ namespace SelnoVex {
                 pdfReader = new PdfReader(inputFile);
                 // Each call writes a new randomly named file in the system temp folder; the caller
                 // owns it and must delete it, as SetFieldValuesAndMergeFiles does after merging.
-                string outputFile = System.IO.Path.Combine(GetSystemTempPath(), Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ".pdf");
+                string outputFile = Path.Combine(GetSystemTempPath(), Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ".pdf");
                 // The stamper owns this FileStream and closes it on Close(); if an exception is
                 // thrown before Close, the catch below closes the stream and deletes the temp file.
                 outputStream = new FileStream(outputFile, FileMode.Create);
@@ -187,7 +187,7 @@ namespace SelnoVex {
                 var fieldsCollection = pdfStamper.AcroFields;
                 foreach (var fieldToChangeVal in fieldsToChangeVals)
                 {
-                    System.Collections.Generic.IList<AcroFields.FieldPosition> fieldPositions =
+                    IList<AcroFields.FieldPosition> fieldPositions =
                         fieldsCollection.GetFieldPositions(fieldToChangeVal.Key);
                     // Names not present in this document are skipped silently, so one field list
                     // can serve documents with different forms.
@@ -200,7 +200,7 @@ namespace SelnoVex {
                 // names; renaming first would make those lookups miss.
                 foreach (var fieldToChangeName in fieldsToChangeName)
                 {
-                    System.Collections.Generic.IList<AcroFields.FieldPosition> fieldPositions =
+                    IList<AcroFields.FieldPosition> fieldPositions =
                         fieldsCollection.GetFieldPositions(fieldToChangeName.Key);
                     if ((fieldPositions != null) && (fieldPositions.Count > 0))
                     {
@@ -235,13 +235,13 @@ namespace SelnoVex {
                 {
                     // Each source is read fully into memory, so the temp file is not held open by
                     // the reader and can be deleted afterwards.
-                    copy.AddDocument(new PdfReader(System.IO.File.ReadAllBytes(f)));
+                    copy.AddDocument(new PdfReader(File.ReadAllBytes(f)));
                 }
                 copy.Close();
                 content = stream.ToArray();
             }
             // The whole merged document is buffered in memory and written in one call.
-            System.IO.File.WriteAllBytes(destinationFile, content);
+            File.WriteAllBytes(destinationFile, content);
         }
 
         private void ListPdfFieldsIText(string file)
