@@ -170,20 +170,18 @@ namespace SelnoVex {
             FileStream outputStream = null;
             try
             {
-                PdfReader pdfReader;
-                PdfStamper pdfStamper;
                 if (!File.Exists(inputFile))
                 {
                     throw new Exception("File not found: \r\n" + inputFile);
                 }
-                pdfReader = new PdfReader(inputFile);
+                PdfReader pdfReader = new PdfReader(inputFile);
                 // Each call writes a new randomly named file in the system temp folder; the caller
                 // owns it and must delete it, as SetFieldValuesAndMergeFiles does after merging.
                 string outputFile = Path.Combine(GetSystemTempPath(), Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ".pdf");
                 // The stamper owns this FileStream and closes it on Close(); if an exception is
                 // thrown before Close, the catch below closes the stream and deletes the temp file.
                 outputStream = new FileStream(outputFile, FileMode.Create);
-                pdfStamper = new PdfStamper(pdfReader, outputStream);
+                PdfStamper pdfStamper = new PdfStamper(pdfReader, outputStream);
                 var fieldsCollection = pdfStamper.AcroFields;
                 foreach (var fieldToChangeVal in fieldsToChangeVals)
                 {
@@ -246,11 +244,9 @@ namespace SelnoVex {
 
         private void ListPdfFieldsIText(string file)
         {
-            PdfReader reader = default(PdfReader);
-            string inPDF = file;
-            reader = new PdfReader(inPDF);
+            PdfReader reader = new PdfReader(file);
             Debug.Print("List PDF Field Collection of: " + file);
-            Debug.Print("Field Count: " + reader.AcroFields.Fields.Count.ToString());
+            Debug.Print("Field Count: " + reader.AcroFields.Fields.Count);
             foreach (var entry in reader.AcroFields.Fields)
             {
                 Debug.Print(entry.Key + ": " + reader.AcroFields.GetField(entry.Key));
